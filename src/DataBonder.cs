@@ -127,6 +127,7 @@ public class DataBonder:Form {
             graphToolStripMenuItem,
             compareToolStripMenuItem,
             toolsToolStripMenuItem,
+            debugToolStripMenuItem,
             helpToolStripMenuItem});
 		menuStrip1.Location = new Point(0, 0);
 		menuStrip1.Name = "menuStrip1";
@@ -205,6 +206,15 @@ public class DataBonder:Form {
         mergeToolStripMenuItem.Name = "mergeToolStripMenuItem";
         mergeToolStripMenuItem.Text = "Merge";
         mergeToolStripMenuItem.Click += new EventHandler(actionPerformed);
+
+		// debug menu
+		debugToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
+            infoToolStripMenuItem});
+        debugToolStripMenuItem.Name = "debugToolStripMenuItem";
+        debugToolStripMenuItem.Text = "&Debug";
+        infoToolStripMenuItem.Name = "infoToolStripMenuItem";
+        infoToolStripMenuItem.Text = "Information";
+        infoToolStripMenuItem.Click += new EventHandler(actionPerformed);
 
 		// help menu
 		helpToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
@@ -916,11 +926,9 @@ public class DataBonder:Form {
                 // actual lines
                 {   
                     int pwn = 0;
-                    // This array is reused for every visible column, and a cell that fails to
-                    // parse is skipped. Such a cell keeps the previous column's value at that
-                    // position, or 0 for the first column.
-                    float[] yfa = new float[kwc];
                     foreach(int n in visible) {  
+                        // A cell that fails to parse stays 0.
+                        float[] yfa = new float[kwc];
                         first = true;
                         int ac = 0;
                         foreach(Row r in mydata) {
@@ -1212,10 +1220,7 @@ public class DataBonder:Form {
         int[] kwc = new int[kw.Count];
         int kwi = 0;
         foreach(string s in kw) {
-            // first is set to false here, not true, unlike single_line_vertical. The heading row
-            // therefore takes part in the count, and it adds one to the entry whose value equals
-            // the column heading, if it passes the filter.
-            first = false;
+            first = true;
             foreach(Row r in mydata) {
                 if(!first) {
 					bool process = true;
@@ -1394,7 +1399,7 @@ public class DataBonder:Form {
         int[] kwc = new int[kw.Count];
         int kwi = 0;
         foreach(string s in kw) {
-            first = false;
+            first = true;
             foreach(Row r in mydata) {
                 if(!first) {
 					bool process = true;
@@ -1997,12 +2002,7 @@ public class DataBonder:Form {
 						i++;
 					}
 				}
-				bmp_height = compare_horizontal_height();
-				bimage = new Bitmap(graphwidth-40, bmp_height);
-				compare_horizontal();
-				pictureBox.Image = bimage;
-        			pictureBox.Invalidate();
-			        graphPanel.Invalidate();
+				go_graph();
 			break;
 		}
 	}

@@ -403,9 +403,8 @@ public class Merge : Form {
                         
                         bool found = false;
                         foreach (string s in matchcode) {
-                            // Check uses a substring test, but Merge needs exact equality, so the
-                            // count shown can exceed the rows that really link.
-                            if (r.field[i1].Contains(s)) {
+                            // Equal text, as Merge links on.
+                            if (r.field[i1] == s) {
                                 found = true;
                                 break;
                             }

@@ -145,6 +145,7 @@ public class JobTests
         Assert.True(Pixels(f.bimage, Green) > 100);
 
         Item(f, "Compare", "Line").PerformClick();
+        Press(FirstButton(f));
         Assert.True(Item(f, "Compare", "Line").Checked);
         Assert.Equal(0, Pixels(f.bimage, Green) + Pixels(f.bimage, Yellow));
         Assert.True(Pixels(f.bimage, Color.Magenta) > 50);
@@ -218,6 +219,18 @@ public class JobTests
     }
 
     [Fact]
+    public void Job11_InformationPrintsEveryRow()
+    {
+        var f = new DataBonder(Csv(Sample));
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try { Item(f, "Debug", "Information").PerformClick(); } finally { Console.SetOut(console); }
+        Assert.Contains(" Name \t Region \t Sales $ \t Growth \t", output.ToString());
+        Assert.Contains(" Dan \t East \t 700 \t 8 \t", output.ToString());
+    }
+
+    [Fact]
     public void Job12_ResizeRedrawsToNewSize()
     {
         var f = new DataBonder(Csv(Sample));
@@ -256,7 +269,18 @@ public class JobTests
         var m = new Merge(rows);
         var buttons = (Button[])Field(m, "mButton");
         Dialogs(() => Press(buttons[0]), d => Choose(d, Csv("Key,Score %,Cost\n12,\"1,200\",\u00a34\n1,5,6\u00a3\n")));
+        // Val holds no merge key: red, and Merge stays off. Code 12 links, 123 only contains one.
+        var combo = (ComboBox[])Field(m, "combobox");
+        var info = (Label)Field(m, "infoLabel");
+        combo[0].SelectedIndex = 1;
         Press(buttons[1]);
+        Assert.Equal("0 of 2 matches", info.Text);
+        Assert.Equal(Color.Red, info.ForeColor);
+        Assert.False(buttons[2].Enabled);
+        combo[0].SelectedIndex = 0;
+        Press(buttons[1]);
+        Assert.Equal("1 of 2 matches", info.Text);
+        Assert.Equal(Color.Green, info.ForeColor);
         Press(buttons[2]);
         Assert.True(m.success);
         Assert.Equal(new[] { "Code", "Val", "Score %", "Cost", null }, rows[0].field.Take(5));
@@ -302,5 +326,32 @@ public class JobTests
         Press(FirstButton(f));
         Assert.Equal(0, Pixels(f.bimage, Green));
         Assert.True(Pixels(f.bimage, Color.Red) > 20);
+    }
+
+    [Fact]
+    public void Rules_CountChartsLeaveTheHeadingRowOut()
+    {
+        // Kind once, Dog twice: a red bar, unless the heading "Kind" is counted as a second Kind.
+        var f = new DataBonder(Csv("Name,Kind\nA,Kind\nB,Dog\nC,Dog\n"));
+        foreach (string chart in new[] { "Bar (Vertical)", "Bar (Horizontal)" }) {
+            Item(f, "Count", chart).PerformClick();
+            ((ComboBox)Field(f, "combobox1")).SelectedIndex = 1;
+            Press(FirstButton(f));
+            Assert.True(Pixels(f.bimage, Red) > 100);
+        }
+    }
+
+    [Fact]
+    public void Rules_LineChartDrawsATextColumnAtZero()
+    {
+        var f = new DataBonder(Csv("Name,Val,Word\nA,5,x\nB,9,y\nC,2,z\n"));
+        Item(f, "Compare", "Line").PerformClick();
+        var b = f.bimage;
+        int top = b.Height, bottom = 0;
+        for (int x = 0; x < b.Width; x++)
+            for (int y = 0; y < b.Height; y++)
+                if (b.GetPixel(x, y).ToArgb() == Color.Magenta.ToArgb()) { top = Math.Min(top, y); bottom = Math.Max(bottom, y); }
+        // Word, the second visible column, is magenta: its line and dots lie on the zero line.
+        Assert.InRange(bottom - top, 0, 4);
     }
 }
