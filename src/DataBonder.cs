@@ -1960,9 +1960,6 @@ public class DataBonder:Form {
 	private void button_action_Click(Object sender, EventArgs e) {
 		Button b = (Button)sender;
 
-		int graphwidth = ClientSize.Width - graphPanel.Left - 40;
-		int graphheight = ClientSize.Height - graphPanel.Top - 40;
-		
 		// The action is encoded in the control name as "kind_number", e.g. "button_0" or
 		// "tickbutton_5". The part after "_" must be an integer, or int.Parse throws.
 		string[] fargs = b.Name.Split('_');
