@@ -76,12 +76,12 @@ public class DataBonder:Form {
 	// count
 	ComboBox combobox1, combobox2;
 	
-	// searches
-	CheckBox[] fieldTick = new CheckBox[20];
-	Label[] andLabel = new Label[20];
-	TextBox[] andText = new TextBox[20];
-	ComboBox[] andCombo = new ComboBox[30];
-	Button[] fButton = new Button[20];
+	// searches: a slot for each of a Row's 100 columns, and for the labels and button after them
+	CheckBox[] fieldTick = new CheckBox[100];
+	Label[] andLabel = new Label[102];
+	TextBox[] andText = new TextBox[100];
+	ComboBox[] andCombo = new ComboBox[100];
+	Button[] fButton = new Button[101];
 
 	// graph
 	GroupBox groupbox1;
@@ -422,9 +422,9 @@ public class DataBonder:Form {
 				foreach (Row r in mydata) r.show();
 				break;
 			case "View":
-				// This needs at least two loaded rows. The menu item is enabled only after a load,
-				// but a file with a single line would throw here.
-				View v = new View(mydata[0],mydata[1]);
+				// The menu item is enabled only after a load. A file with a single line shows its
+				// headings with empty cells.
+				View v = new View(mydata[0],(mydata.Count > 1) ? mydata[1] : new Row());
 				v.ShowDialog();
 				break;
 			case "Merge":
@@ -450,9 +450,12 @@ public class DataBonder:Form {
 
 	public void go_graph() {
 		ClearMenuTicks();
-		int graphwidth = ClientSize.Width - graphPanel.Left - 40;
-		int graphheight = ClientSize.Height - graphPanel.Top - 40;
+		// A bitmap needs a pixel each way, and some charts are 40 px narrower than the panel.
+		int graphwidth = Math.Max(ClientSize.Width - graphPanel.Left - 40, 41);
+		int graphheight = Math.Max(ClientSize.Height - graphPanel.Top - 40, 1);
 		graphPanel.Size = new Size(graphwidth, graphheight);
+		// An empty file leaves no heading row to chart.
+		if(mydata.Count == 0) return;
 
 		Stopwatch sw = new Stopwatch();
 		sw.Start();
@@ -471,11 +474,11 @@ public class DataBonder:Form {
 			break;
 			case Graphtype.BARH:
 				barhToolStripMenuItem.Checked = true;
+				// The filter controls must exist before the bars are counted, because the counting
+				// and the height read andText and andCombo.
+				field_buttons();
 				bmp_height = bar_horizontal_height(mysettings.xaxis);
 				bimage = new Bitmap(graphwidth-40, bmp_height);
-				// The filter controls must exist before the bars are counted, because the counting
-				// reads andText and andCombo.
-				field_buttons();
 				bar_horizontal(mysettings.xaxis);
 				pictureBox.Image = bimage;
 			break;
@@ -583,7 +586,7 @@ public class DataBonder:Form {
 		// number. The click handler relies on this.
 		foreach(string s in mydata[0].field) {
 			if(first == false) {
-				if( (s != null) && (s.Length > 0) ) {
+				if(s != null) {
 					combobox1.Items.Add(s);
 				}
 			}
@@ -594,9 +597,8 @@ public class DataBonder:Form {
 		combobox1.Name = "combo_"+vpos;
 		combobox1.Width = 150;
 		combobox1.Text = "Choose";
-		// This throws if the file has no usable headings after the first, because the combo box
-		// would be empty.
-		combobox1.SelectedIndex = 0;
+		// A file of one column leaves the combo boxes empty, with nothing to select.
+		if(combobox1.Items.Count > 0) combobox1.SelectedIndex = 0;
 		combobox1.DropDownStyle = ComboBoxStyle.DropDownList;
 		groupbox1.Controls.Add(combobox1);
 		vpos += 24;
@@ -611,7 +613,7 @@ public class DataBonder:Form {
 		combobox2 = new ComboBox();
 		foreach(string s in mydata[0].field) {
 			if(first == false) {
-				if( (s != null) && (s.Length > 0) ) {
+				if(s != null) {
 					combobox2.Items.Add(s);
 				}
 			}
@@ -622,7 +624,7 @@ public class DataBonder:Form {
 		combobox2.Name = "combo_"+vpos;
 		combobox2.Width = 150;
 		combobox2.Text = "Choose";
-		combobox2.SelectedIndex = 0;
+		if(combobox2.Items.Count > 0) combobox2.SelectedIndex = 0;
 		combobox2.DropDownStyle = ComboBoxStyle.DropDownList;
 		groupbox1.Controls.Add(combobox2);
 		vpos += 24;
@@ -669,7 +671,7 @@ public class DataBonder:Form {
 
 			combobox1 = new ComboBox();
 			foreach(string s in mydata[0].field) {
-				if( (s != null) && (s.Length > 0) ) {
+				if(s != null) {
 					combobox1.Items.Add(s);
 				}
 			}
@@ -692,8 +694,8 @@ public class DataBonder:Form {
 
 			int vpos = andLabel[1].Top + andLabel[1].Height;
 			int fieldi = 0;
-			// searchi goes up only for non-empty headings, while the filters are read by column
-			// index. The two stay aligned only while no heading before them is empty.
+			// An empty heading gets no filter, but searchi still goes up for it, so the filters
+			// stay at the index of the column they are read by.
 			int searchi = 0;
 			foreach(string s in mydata[0].field) {
 				if( (s != null) && (s.Length > 0) ) {
@@ -736,8 +738,8 @@ public class DataBonder:Form {
 				}
 				vpos += 24;
 				nopos++;
-				searchi++;
 				}
+				searchi++;
 				fieldi++;
 			}			
 
@@ -762,7 +764,7 @@ public class DataBonder:Form {
 			int nopos = 0;
 			int li = 0;
 			foreach(string s in mydata[0].field) {
-				if( (s != null) && (s.Length > 0) ) {
+				if(s != null) {
 					fieldTick[nopos] = new CheckBox();
 					fieldTick[nopos].Left = 12;
 					fieldTick[nopos].Top = 16 + (nopos*32);
@@ -786,7 +788,7 @@ public class DataBonder:Form {
 			}
 
 			// The button is stored at index nopos, so remove_ui can find and remove it. fButton
-			// has 20 slots, so more than 19 ticked columns would overflow the array.
+			// has a slot past the last of a Row's 100 columns for it.
 			fButton[nopos] = new Button();
 			fButton[nopos].Left = 12;
 			fButton[nopos].Top = 16 + (nopos*32);
@@ -850,18 +852,20 @@ public class DataBonder:Form {
         int workspace = graphwidth - 20 - 20 - textwidth;
         List<int> poslist = new List<int>();
         // This divides by kwc, which is the number of data rows. A file that has only a heading
-        // row makes this zero, and the division throws.
-        for(int xc=0; xc < kwc + 1; xc++) {
+        // row makes this zero, and then no position is needed.
+        for(int xc=0; (kwc > 0) && (xc < kwc + 1); xc++) {
             int thispos = (workspace * xc / kwc);
             poslist.Add(thispos);
         }
-        int workspacevr = graphheight - margintop - marginbottom;
+        int workspacevr = Math.Max(graphheight - margintop - marginbottom, 1);
         int bstep = 0;
         float bargap = 0;
         // This picks a value step so that gridlines are at least 20 px apart. If one unit already
         // gets more than 20 px, step is 1. Otherwise the smallest step whose spacing reaches 20 px
         // is found, e.g. workspacevr=300, maxvr=50 gives step 4 at 24 px. The loop starts at 0,
-        // and the 0 case always yields g1=0, so step 0 is never chosen.
+        // and the 0 case always yields g1=0, so step 0 is never chosen. workspacevr is kept at 1
+        // px or more here and in the other charts, so a window too small for the plot cannot
+        // stop the loop from ending.
         if(workspacevr / maxvr > 20) {
             bargap = workspacevr / maxvr;
             bstep = 1;
@@ -1090,7 +1094,7 @@ public class DataBonder:Form {
             int thispos = (workspace * xc / kwco);
             poslist.Add(thispos);
         }
-        int workspacevr = graphheight - marginbottom - margintop;
+        int workspacevr = Math.Max(graphheight - marginbottom - margintop, 1);
         int bstep = 0;
         int bargap = 0;
         if(workspacevr / maxvr > 20) {
@@ -1271,7 +1275,7 @@ public class DataBonder:Form {
         g.DrawLine(blackPen, 20+textwidth, graphheight-marginbottom, graphwidth-20, graphheight-marginbottom);
         int kwco = kw.Count;
         int maxvr = maxi + 1;
-        int workspacevr = graphheight - marginbottom - margintop;
+        int workspacevr = Math.Max(graphheight - marginbottom - margintop, 1);
         int bstep = 0;
         int bargap = 0;
         if(workspacevr / maxvr > 20) {
@@ -1444,7 +1448,7 @@ public class DataBonder:Form {
         }
 
         int maxvr = maxi + 1;
-        int workspacevr = graphwidth - 20 - 20;
+        int workspacevr = Math.Max(graphwidth - 20 - 20, 1);
         int bstep = 0;
         int bargap = 0;
         if(workspacevr / maxvr > 20) {
@@ -1616,7 +1620,7 @@ public class DataBonder:Form {
         // The range is used as a divisor just below, so an all-zero data set would divide by zero.
         // The method returns before drawing anything, which leaves the bitmap cleared but empty.
         if(maxvr == 0) return; // div 0 pain if its not there ...
-        int workspacevr = graphwidth - 20 - 20 - maxwidth;
+        int workspacevr = Math.Max(graphwidth - 20 - 20 - maxwidth, 1);
         // This is integer division before the conversion to float, so bstep holds whole pixels per
         // unit, e.g. 350/55 gives 6, not 6.36.
         float bstep = workspacevr / maxvr;
@@ -1798,7 +1802,7 @@ public class DataBonder:Form {
             if(textwidth > maxwidth) maxwidth = textwidth;
         }
         g.Clear(Color.White);
-        int workspace = graphwidth - 20 - 20 - maxwidth;
+        int workspace = Math.Max(graphwidth - 20 - 20 - maxwidth, 1);
         // This is integer division, so axes whose range exceeds the plot width give 0 pixels per
         // unit, and the stepping loop below is used instead.
         float bstep = workspace / maxhr;
@@ -1846,7 +1850,7 @@ public class DataBonder:Form {
         int bargapvr = 0;
         {
             // y guidelines
-            workspace = graphheight - margintop - marginbottom;
+            workspace = Math.Max(graphheight - margintop - marginbottom, 1);
             float bstepvr = workspace / maxvr;
             if(bstepvr > 20) {
                 bargapvr = (int)bstepvr;
@@ -1968,8 +1972,8 @@ public class DataBonder:Form {
 			case "button":
 				if(combobox1 != null) {
 					int mnu = combobox1.SelectedIndex;
-					// The count combo box lists every non-empty heading starting from column 0, so
-					// its index is used directly as a column number.
+					// The count combo box lists every heading, empty ones too, starting from column
+					// 0, so its index is used directly as a column number.
 					mysettings.xaxis = mnu;
 				}
 				if(combobox2 != null) {
@@ -1988,8 +1992,8 @@ public class DataBonder:Form {
 				int i=0;
 				string st = "";
 				visible.Clear();
-				// i counts only the checkboxes that exist. This matches the column index only as
-				// long as no column before them has an empty heading.
+				// i counts the checkboxes that exist, one for each column, so it is the column
+				// index.
 				foreach(CheckBox c in fieldTick) {
 					if(c != null) {
 						if(c.Checked) {
@@ -2012,6 +2016,7 @@ public class DataBonder:Form {
 			mydata.Clear();
 			Row.ClearUnits();
 			StreamReader sr = new StreamReader(fn);
+			try {
 			int rowno = 0;
 			string line;
 			string[] seps = new[] { "%", "$", "£" };
@@ -2115,10 +2120,10 @@ public class DataBonder:Form {
 			}
 			sw.Stop();
 			Console.WriteLine("Load time: {0}", sw.ElapsedMilliseconds);
-			// enable some menus
-			SetGraphMenu(true);
-			sr.Close();
+			// enable some menus, once there is a row to use
+			SetGraphMenu(mydata.Count > 0);
 			return(true);
+			} finally { sr.Close(); }
 		}
 		Console.WriteLine("File {0} not found! ", fn);
 		return(retval);

@@ -71,6 +71,17 @@ public class JobTests
         return seen;
     }
 
+    // Runs a job on a thread of its own, so that a hang fails the test instead of stopping the run.
+    static void Within(int seconds, Action job)
+    {
+        Exception error = null;
+        var t = new System.Threading.Thread(() => { try { job(); } catch (Exception e) { error = e; } }) { IsBackground = true };
+        t.SetApartmentState(System.Threading.ApartmentState.STA);
+        t.Start();
+        Assert.True(t.Join(seconds * 1000), "still running after " + seconds + " s");
+        Assert.Null(error);
+    }
+
     // Types the path into a file dialog and presses its Open button.
     static void Choose(Form dialog, string path)
     {
@@ -94,6 +105,9 @@ public class JobTests
         string path = Csv(Sample);
         var f = new DataBonder("");
         Assert.StartsWith("Data Bonder 0.4c", f.Text);
+        Assert.False(Item(f, "Tools", "View").Enabled);
+        // An empty file gives nothing to chart or view.
+        Dialogs(() => Item(f, "File", "Open...").PerformClick(), d => Choose(d, Csv("")));
         Assert.False(Item(f, "Tools", "View").Enabled);
         Dialogs(() => Item(f, "File", "Open...").PerformClick(), d => Choose(d, path));
         Assert.Equal(path + " - Data Bonder", f.Text);
@@ -159,6 +173,10 @@ public class JobTests
         ((ComboBox)Field(f, "combobox2")).SelectedIndex = 1;
         Press(FirstButton(f));
         Assert.Equal(50, Pixels(f.bimage, Color.Red));
+        // A file of one column has no axis to offer, and draws no point.
+        var one = new DataBonder(Csv("Name\nA\n"));
+        Item(one, "Compare", "Scatter").PerformClick();
+        Assert.Equal(0, Pixels(one.bimage, Color.Red));
     }
 
     [Fact]
@@ -326,6 +344,11 @@ public class JobTests
         Press(FirstButton(f));
         Assert.Equal(0, Pixels(f.bimage, Green));
         Assert.True(Pixels(f.bimage, Color.Red) > 20);
+
+        // A new file rebuilds the filters before the chart's height is counted: four Name bars.
+        string path = Csv(Sample);
+        Dialogs(() => Item(f, "File", "Open...").PerformClick(), d => Choose(d, path));
+        Assert.Equal(60 + 16 + 4 * 42 + 32, f.bimage.Height);
     }
 
     [Fact]
@@ -354,4 +377,49 @@ public class JobTests
         // Word, the second visible column, is magenta: its line and dots lie on the zero line.
         Assert.InRange(bottom - top, 0, 4);
     }
+
+    [Fact]
+    public void Rules_ChartsEndInAWindowTooSmallForThem()
+    {
+        // 320x196 leaves the plots no room at all; 250x100 leaves the panel under the 40 px that
+        // the horizontal charts take off its width.
+        Within(30, () => {
+            var f = new DataBonder(Csv(Sample));
+            foreach (var size in new[] { new Size(320, 196), new Size(250, 100) }) {
+                f.ClientSize = size;
+                foreach (var chart in new[] { new[] { "Count", "Bar (Vertical)" }, new[] { "Count", "Bar (Horizontal)" }, new[] { "Count", "Single Line" },
+                                             new[] { "Compare", "Line" }, new[] { "Compare", "Bar (Horizontal)" }, new[] { "Compare", "Scatter" } }) {
+                    Item(f, chart[0], chart[1]).PerformClick();
+                    Assert.True(Item(f, chart[0], chart[1]).Checked);
+                }
+            }
+        });
+    }
+
+    [Fact]
+    public void Rules_PanelsHoldEveryColumnOfAWideFile()
+    {
+        string wide = "Name," + string.Join(",", Enumerable.Range(1, 24).Select(i => "C" + i)) + "\n";
+        for (int r = 1; r <= 3; r++) wide += "R" + r + "," + string.Join(",", Enumerable.Range(1, 24).Select(i => i * r)) + "\n";
+        var f = new DataBonder(Csv(wide));
+        Assert.Equal("C24", ((CheckBox[])Field(f, "fieldTick"))[24].Text);
+        Item(f, "Count", "Bar (Horizontal)").PerformClick();
+        var combo = (ComboBox[])Field(f, "andCombo");
+        combo[24].SelectedItem = "48";
+        Press(FirstButton(f));
+        Assert.Equal(60 + 16 + 42 + 32, f.bimage.Height);
+    }
+
+    [Fact]
+    public void Rules_EmptyHeadingKeepsTheColumnsInPlace()
+    {
+        var f = new DataBonder(Csv("Name,,Sales,Growth\nA,x,5,1\nB,y,9,2\n"));
+        Assert.Equal(new[] { 1, 2, 3 }, (List<int>)Field(f, "visible"));
+        Item(f, "Count", "Bar (Horizontal)").PerformClick();
+        Assert.Equal(2, ((ComboBox)Field(f, "combobox1")).Items.IndexOf("Sales"));
+        Assert.Equal("Growth", ((ComboBox[])Field(f, "andCombo"))[3].Items[0]);
+        Item(f, "Compare", "Scatter").PerformClick();
+        Assert.Equal(2, ((ComboBox)Field(f, "combobox2")).Items.IndexOf("Growth"));
+    }
+
 }
