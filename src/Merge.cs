@@ -109,9 +109,10 @@ public class Merge : Form {
         
         }
         
-        // Row 0 of the loaded data is taken as the header; an empty list throws here.
+        // Row 0 of the loaded data is taken as the header; an empty list throws here. Empty
+        // headings are listed too, so an index is the column's.
         foreach (string s in mydata[0].field) {
-            if (s!=null&&s.Length>0) {
+            if (s!=null) {
                 combobox[0].Items.Add(s);
             }
         }
@@ -186,6 +187,7 @@ public class Merge : Form {
         if (System.IO.File.Exists(fn)== true) {
             // Clear our merge data
             mergedata.Clear();
+            Array.Clear(unit, 0, unit.Length);
             
             // Row 0 becomes the header and row 1 the first data row; blank lines are skipped and
             // do not count toward line_count.
@@ -199,6 +201,7 @@ public class Merge : Form {
             // Create our stringbuilder
             StringBuilder sb = new StringBuilder();
             
+            try {
             while ((newline = data_infile.ReadLine()) != null) {
                 if (newline.Length>0) {
                     // if we see a quoted " the fields are quoted
@@ -308,14 +311,19 @@ public class Merge : Form {
                     line_count++;
                 }
             }
-            data_infile.Close();
+            } finally {
+                data_infile.Close();
+            }
+            
+            // An empty or all-blank file leaves nothing to merge.
+            if (mergedata.Count == 0)
+                return ret;
             
             // update our drop-down with our column headers.
             combobox[1].Items.Clear();
             
-            // An empty or all-blank file leaves mergedata empty, and this index throws.
             foreach (string s in mergedata[0].field) {
-                if (s!=null&&s.Length>0) {
+                if (s!=null) {
                     combobox[1].Items.Add(s);
                 }
             }
@@ -350,6 +358,8 @@ public class Merge : Form {
                         string fn = openFileDialog1.FileName;
                         // Update our screen
                         chosenLabel.Text = openFileDialog1.SafeFileName;
+                        // A new file needs a new Check before Merge
+                        mButton[2].Enabled = false;
                         // Open the file
                         if (open_media(fn)==true) {
                             // We have a start point, let the user select the button!

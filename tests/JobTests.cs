@@ -422,4 +422,20 @@ public class JobTests
         Assert.Equal(2, ((ComboBox)Field(f, "combobox2")).Items.IndexOf("Growth"));
     }
 
+    [Fact]
+    public void Rules_MergeKeysByColumnAndLoadsNoEmptyFile()
+    {
+        var f = new DataBonder(Csv("Name,,Key\nA,,Bob\nB,,Zed\n"));
+        var m = new Merge((List<Row>)Field(f, "mydata"));
+        var buttons = (Button[])Field(m, "mButton");
+        Dialogs(() => Press(buttons[0]), d => Choose(d, Csv("")));
+        Assert.False(buttons[1].Enabled);
+        // Each key sits after an empty heading; the blank cells there must not link.
+        Dialogs(() => Press(buttons[0]), d => Choose(d, Csv("Note,,Who\nx,,Bob\n")));
+        var combo = (ComboBox[])Field(m, "combobox");
+        combo[0].SelectedItem = "Key";
+        combo[1].SelectedItem = "Who";
+        Press(buttons[1]);
+        Assert.Equal("1 of 2 matches", ((Label)Field(m, "infoLabel")).Text);
+    }
 }
