@@ -15,13 +15,12 @@ public class Intro : Form {
     Button adbutton;
     
     private String[] tips = new String[5];
-    private 
-    Random rnd = new Random();
+    private Random rnd = new Random();
     
     public Intro()
     {
         this.Text = "Data Bonder - Welcome";
-        this.ClientSize = new Size(480+0,+335);
+        this.ClientSize = new Size(480, 335);
         
         Font fb = new Font("Arial", 14, FontStyle.Bold);
         Font f = new Font("Arial", 12);

@@ -35,7 +35,7 @@ public class Merge : Form {
         mydata = p;
         
         this.Text = "Merge";
-        this.ClientSize = new Size(480+0,+335);
+        this.ClientSize = new Size(480, 335);
         
         Font fb = new Font("Arial", 12, FontStyle.Bold);
         Font f = new Font("Arial", 12);

@@ -10,7 +10,7 @@ public class View : Form {
     public View(Row header, Row myrow)
     {
         this.Text = "View First Row";
-        this.ClientSize = new Size(480+0,+335);
+        this.ClientSize = new Size(480, 335);
         
         Font fb = new Font("Arial", 14, FontStyle.Bold);
         Font f = new Font("Arial", 12);
