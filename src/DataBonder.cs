@@ -108,7 +108,7 @@ public class DataBonder:Form {
 	bool maxed; // resize hack
 
 	public DataBonder(string myfile) {
-		Text = "Data Bonder 0.4c (13/05/2023) by quatatra [http://quatatra.example]";
+		Text = prog_name + " " + prog_version + " " + prog_author + " [" + prog_url + "]";
 		FormClosed += new FormClosedEventHandler(Form1Close);
 		Shown += new EventHandler(Form1_Shown);
 
@@ -1957,8 +1957,9 @@ public class DataBonder:Form {
         // watermark!
         int graphwidth = bimage.Width;
         int graphheight = bimage.Height;
-        int wmstrw = (int)g.MeasureString("Created with Data Bonder by quatatra (http://quatatra.example)", drawFont).Width;
-        g.DrawString("Created with Data Bonder by quatatra (http://quatatra.example)", drawFont, grayBrush, graphwidth - wmstrw - 2, graphheight-20);
+        string wmstr = "Created with " + prog_name + " " + prog_author + " (" + prog_url + ")";
+        int wmstrw = (int)g.MeasureString(wmstr, drawFont).Width;
+        g.DrawString(wmstr, drawFont, grayBrush, graphwidth - wmstrw - 2, graphheight-20);
     }
 
 	private void button_action_Click(Object sender, EventArgs e) {
@@ -2012,7 +2013,7 @@ public class DataBonder:Form {
 	public bool open_media(String fn) {
 		bool retval = false;
 		if(File.Exists(fn)) {
-			Text = fn + " - Data Bonder";
+			Text = fn + " - " + prog_name;
 			mydata.Clear();
 			Row.ClearUnits();
 			StreamReader sr = new StreamReader(fn);
