@@ -182,9 +182,9 @@ public class DataBonder:Form {
             linecompToolStripMenuItem,
             barcompToolStripMenuItem,
             scatterToolStripMenuItem});
-        compareToolStripMenuItem.Name = "controlToolStripMenuItem";
+        compareToolStripMenuItem.Name = "compareToolStripMenuItem";
         compareToolStripMenuItem.Text = "&Compare";
-        linecompToolStripMenuItem.Name = "replayToolStripMenuItem";
+        linecompToolStripMenuItem.Name = "linecompToolStripMenuItem";
         linecompToolStripMenuItem.Text = "Line";
         linecompToolStripMenuItem.Click += new EventHandler(actionPerformed);
         barcompToolStripMenuItem.Name = "barcompToolStripMenuItem";
@@ -331,8 +331,8 @@ public class DataBonder:Form {
 	private void graphPanel_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
     }
     private void Form1_Shown(object sender, EventArgs e) {
-    	Intro giMyForm=new Intro();
-    giMyForm.ShowDialog();
+    	Intro intro = new Intro();
+    	intro.ShowDialog();
 	}
    
 	public void Form1Close(Object sender, EventArgs e) {
@@ -437,8 +437,8 @@ public class DataBonder:Form {
 				}
 				break;
 			case "About":
-    			Intro giMyForm = new Intro();
-    			giMyForm.ShowDialog();
+    			Intro intro = new Intro();
+    			intro.ShowDialog();
 				break;
 			case "Quit":
 				Close();
@@ -1904,34 +1904,34 @@ public class DataBonder:Form {
             first = true;
             foreach(Row r in mydata) {
                 if( (!first) ) {
-                    float orig2 = 0;
-                    float orig3 = 0;
+                    float xval = 0;
+                    float yval = 0;
                         bool result1 = false, result2 = false;
                         // x
                         float w = 0;
                         result1 = float.TryParse(r.field[colx], out w);
-                        if(result1) orig2 = w;
+                        if(result1) xval = w;
                         // y
                         result2 = float.TryParse(r.field[coly], out w);
-                        if(result2) orig3 = w;
+                        if(result2) yval = w;
 
                         // A point is plotted only when both of its coordinates parse, and it is
                         // labelled with the row's first column.
                         if((result1))
                         if((result2))
                         {
-                        int x = barsize(orig2, bstep1, bargap);
-                        int y = barsize(orig3, bstep1vr, bargapvr);
+                        int x = barsize(xval, bstep1, bargap);
+                        int y = barsize(yval, bstep1vr, bargapvr);
                         // x and y
                         Rectangle r1;
-                        if(orig2 >= 0) {
+                        if(xval >= 0) {
                             // The y value is only a placeholder here. It is replaced below
                             // depending on the sign of the y value.
                             r1 = new Rectangle(zerox+x-2, -2, 5, 5);
                         } else {
                             r1 = new Rectangle(zerox-x-2, -2, 5, 5); 
                         }
-                        if(orig3 >= 0) {
+                        if(yval >= 0) {
                             r1.Y = zeroy-y-2;                            
                         } else {
                             r1.Y = zeroy+y-2;                            

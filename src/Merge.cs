@@ -194,7 +194,7 @@ public class Merge : Form {
             StreamReader data_infile = new StreamReader(fn);
             int line_count = 0;
         
-            string newline;
+            string line;
             
             string[] symbols = {"%","$","£"};
             
@@ -202,11 +202,11 @@ public class Merge : Form {
             StringBuilder sb = new StringBuilder();
             
             try {
-            while ((newline = data_infile.ReadLine()) != null) {
-                if (newline.Length>0) {
+            while ((line = data_infile.ReadLine()) != null) {
+                if (line.Length>0) {
                     // if we see a quoted " the fields are quoted
                     int quote_count = 0;
-                    foreach (char c in newline)
+                    foreach (char c in line)
                     {
                         if (c == '"')
                             quote_count++;
@@ -216,7 +216,7 @@ public class Merge : Form {
                     // the switch below records them as units.
                     if (line_count>1) {
                         foreach (string sym in symbols) {
-                            newline = newline.Replace(sym, "");
+                            line = line.Replace(sym, "");
                         }   
                     }
                     
@@ -224,7 +224,7 @@ public class Merge : Form {
                     if (quote_count == 0) {
                         // Without quotes, a plain split is used; more than 100 fields overflows
                         // row.field and throws.
-                        string[] fields = newline.Split(',');
+                        string[] fields = line.Split(',');
                         int i = 0;
                         foreach (string field in fields) {
                             row.field[i] = field;
@@ -232,14 +232,14 @@ public class Merge : Form {
                         }
                     }
                     else {
-                        int filed_count = 0;
+                        int field_count = 0;
                         // our lines are quoted
                         bool in_quote = false;
                         sb.Clear();
                         
                         // A quote toggles quoted mode, so commas inside quotes stay in the field;
                         // the quote characters are dropped, and an empty last field is not stored.
-                        foreach (char c in newline) {
+                        foreach (char c in line) {
                             if (c=='"') {
                                 if (!in_quote)
                                     in_quote=true;
@@ -250,8 +250,8 @@ public class Merge : Form {
                                 sb.Append(c);
                             }
                             else if (c==',') {
-                                row.field[filed_count]=sb.ToString();
-                                filed_count++;
+                                row.field[field_count]=sb.ToString();
+                                field_count++;
                                 sb.Clear();
                             }
                             else {
@@ -260,7 +260,7 @@ public class Merge : Form {
                         }
                         // Pickup left over text
                         if (sb.Length>0)
-                            row.field[filed_count]=sb.ToString();
+                            row.field[field_count]=sb.ToString();
                     }
                     // Commas that survived inside quoted fields are removed, so for example
                     // "1,200" becomes 1200.
@@ -400,7 +400,7 @@ public class Merge : Form {
                     }
                     // Reset ignore
                     
-                    int maxf = 0;
+                    int row_count = 0;
                     int matchc = 0;
                     ignore = true;
                     // Compare against current set.
@@ -422,10 +422,10 @@ public class Merge : Form {
                         if (found)
                             matchc++;
                         
-                        maxf++;
+                        row_count++;
                     }
                     
-                    infoLabel.Text = matchc + " of " + maxf + " matches";
+                    infoLabel.Text = matchc + " of " + row_count + " matches";
                     // With no matches the merge stays blocked, so the table is not overwritten
                     // with empty columns.
                     if (matchc == 0) {
