@@ -365,9 +365,6 @@ public class DataBonder:Form {
 		ToolStripMenuItem item = sender as ToolStripMenuItem;
 		string s = item.Text;
 
-		int graphwidth = ClientSize.Width - graphPanel.Left - 40;
-		int graphheight = ClientSize.Height - graphPanel.Top - 40;
-
 		switch(item.Name) {
 			case "barcompToolStripMenuItem":
 				mysettings.graph = Graphtype.COMPAREH;
@@ -396,7 +393,7 @@ public class DataBonder:Form {
 						}
 					}
 				} finally {
-					if (openFileDialog1 != null) ((IDisposable)openFileDialog1).Dispose();
+					if (openFileDialog1 != null) openFileDialog1.Dispose();
 				}
 				break;
 			case "Bar (Vertical)":
@@ -1917,8 +1914,7 @@ public class DataBonder:Form {
 
                         // A point is plotted only when both of its coordinates parse, and it is
                         // labelled with the row's first column.
-                        if((result1))
-                        if((result2))
+                        if(result1 && result2)
                         {
                         int x = barsize(xval, bstep1, bargap);
                         int y = barsize(yval, bstep1vr, bargapvr);
@@ -1972,14 +1968,12 @@ public class DataBonder:Form {
 		switch(fargs[0]) {
 			case "button":
 				if(combobox1 != null) {
-					int mnu = combobox1.SelectedIndex;
 					// The count combo box lists every heading, empty ones too, starting from column
 					// 0, so its index is used directly as a column number.
-					mysettings.xaxis = mnu;
+					mysettings.xaxis = combobox1.SelectedIndex;
 				}
 				if(combobox2 != null) {
-					int mnu = combobox2.SelectedIndex;
-					mysettings.yaxis = mnu;
+					mysettings.yaxis = combobox2.SelectedIndex;
 				}
 				// The scatter combo boxes leave out column 0, so their indices are shifted up by
 				// one to become column numbers.
@@ -1991,7 +1985,6 @@ public class DataBonder:Form {
 			break;
 			case "tickbutton":
 				int i=0;
-				string st = "";
 				visible.Clear();
 				// i counts the checkboxes that exist, one for each column, so it is the column
 				// index.
@@ -1999,7 +1992,6 @@ public class DataBonder:Form {
 					if(c != null) {
 						if(c.Checked) {
 							visible.Add(i);
-							st += i + " / ";
 						}
 						i++;
 					}

@@ -12,7 +12,6 @@ public class View : Form {
         this.Text = "View First Row";
         this.ClientSize = new Size(480, 335);
         
-        Font fb = new Font("Arial", 14, FontStyle.Bold);
         Font f = new Font("Arial", 12);
         
         this.FormBorderStyle = FormBorderStyle.FixedDialog;
