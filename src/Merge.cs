@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Text;
-using System.IO.Compression;
 
 /// <summary>
 /// Dialog that reads a second CSV file and appends its columns to the loaded rows, linking rows

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 
 /// <summary>
 /// One table row of up to 100 text cells; slots past the last cell stay null, and readers stop at
